@@ -26,7 +26,7 @@ namespace Example
                 object ownerData = null, param = DBNull.Value;
                 provider.AS_ApplyUpdates("clientes", Encoding.UTF8.GetBytes("1;Ana"), -1, out errorCount, ref ownerData);
                 object records = provider.AS_GetRecords("clientes", -1, out recsOut, 0, null, ref param, ref ownerData);
-                Console.WriteLine("AS_GetRecords: " + Encoding.UTF8.GetString((byte[])records) + " (" + recsOut + " bytes)");
+                Console.WriteLine("AS_GetRecords: " + Encoding.UTF8.GetString((byte[])records) + " (RecsOut " + recsOut + ")");
                 Console.WriteLine("BuscarFechaServidor: " + server.BuscarFechaServidor());
             }
             ((IDisposable)bridge).Dispose();
