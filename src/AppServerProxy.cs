@@ -57,10 +57,11 @@ namespace AppServerBridge
 
         #region "Header ODL"
         /// <summary>
-        /// Each call replaces the channel and does not close the previous one. A new session needs
-        /// a new ProgramLogin.
+        /// Each call aborts the previous channel and replaces it. A new session needs a new
+        /// ProgramLogin.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB ) {
+            if (com != null) ((System.ServiceModel.IClientChannel)(com)).Abort();
             g_valueA = valueA;
             g_valueB = valueB;
             com = (new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB)).Channel;
@@ -72,9 +73,10 @@ namespace AppServerBridge
 
         #region Midas.IAppServer Members
         /// <summary>
-        /// Retries once after a communication failure or timeout. If the retry also fails, its
-        /// exception is thrown from inside the catch block, so the sibling catches do not wrap it
-        /// and it reaches the caller unconverted.
+        /// Retries once after a communication failure. A timeout is not retried, because the server
+        /// may already have applied the delta. If the retry fails, its exception is thrown from
+        /// inside the catch block, so the sibling catches do not wrap it and it reaches the caller
+        /// unconverted.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -102,14 +104,9 @@ namespace AppServerBridge
                 else
                     return (object)vRetorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                InicializaServer();
-                vRetorno = com.AS_ApplyUpdates((string)ProviderName, (object)Delta, (int)MaxErrors, out ErrorCount, ref OwnerData);
-                if (vRetorno == null)
-                    return DBNull.Value;
-                else
-                    return (object)vRetorno;
+                throw new COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -521,8 +518,8 @@ namespace AppServerBridge
             }
         }
         /// <summary>
-        /// Retries once after a communication failure or timeout. The input is cast again on each
-        /// attempt.
+        /// Retries once after a communication failure. A timeout is not retried, because the server
+        /// may already have run the statement. The input is cast again on each attempt.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -548,13 +545,9 @@ namespace AppServerBridge
                 pDataOUT = (object)lDataOUT;
                 return pResultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                InicializaServer();
-                lDataIN = (object[])pDataIN;
-                pResultado = com.EjecutarSQL(lDataIN, out lDataOUT, out pStError);
-                pDataOUT = (object)lDataOUT;
-                return pResultado;
+                throw new COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

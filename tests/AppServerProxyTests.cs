@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using AppServerBridge.ServiceReference;
 using Microsoft.VisualBasic;
 using Xunit;
 
@@ -18,6 +19,26 @@ namespace AppServerBridge.Tests
         static readonly string Port = FreePort();
         ServiceHost server = AppServerStub.Program.Start("127.0.0.1", Port);
         readonly AppServerProxy proxy = new AppServerProxy();
+
+        /// <summary>Runs AS_ApplyUpdates and EjecutarSQL, then drops the connection instead of answering.</summary>
+        public class UnansweredService : AppServerStub.AppServerService, IAppServerService
+        {
+            public static int Calls;
+
+            public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            {
+                Calls++;
+                OperationContext.Current.Channel.Abort();
+                return base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            }
+
+            public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            {
+                Calls++;
+                OperationContext.Current.Channel.Abort();
+                return base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+            }
+        }
 
         static string FreePort()
         {
@@ -254,6 +275,20 @@ namespace AppServerBridge.Tests
             Restart();
             object param = "x", ownerData = null;
             Assert.Throws<COMException>(() => proxy.AS_Execute("reconexion", "update", ref param, ref ownerData));
+
+            // A call the server ran but never answered times out and is not run a second time.
+            server.Abort();
+            server = new ServiceHost(typeof(UnansweredService));
+            server.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:" + Port + "/AppServer");
+            server.Open();
+            Login("luis");
+            int errorCount;
+            Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("reconexion", "r", -1, out errorCount, ref ownerData));
+            Login("luis");
+            object dataOut;
+            string error;
+            Assert.Throws<COMException>(() => proxy.EjecutarSQL(new object[] { "insert" }, out dataOut, out error));
+            Assert.Equal(2, UnansweredService.Calls);
         }
 
         [Fact]
