@@ -63,10 +63,10 @@ namespace AppServerBridge.Tests
             Assert.Equal(0, proxy.ProgramLogin(new object[] { user, "clave" }, out dataOut, out error));
         }
 
-        void Restart()
+        void Restart(Type service = null)
         {
             server.Abort();
-            server = AppServerStub.Program.Start("127.0.0.1", Port);
+            server = AppServerStub.Program.Start("127.0.0.1", Port, service);
         }
 
         void Apply(string provider, string data)
@@ -277,10 +277,7 @@ namespace AppServerBridge.Tests
             Assert.Throws<COMException>(() => proxy.AS_Execute("reconexion", "update", ref param, ref ownerData));
 
             // A call the server ran but never answered times out and is not run a second time.
-            server.Abort();
-            server = new ServiceHost(typeof(UnansweredService));
-            server.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:" + Port + "/AppServer");
-            server.Open();
+            Restart(typeof(UnansweredService));
             Login("luis");
             int errorCount;
             Assert.Throws<COMException>(() => proxy.AS_ApplyUpdates("reconexion", "r", -1, out errorCount, ref ownerData));

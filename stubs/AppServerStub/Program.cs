@@ -9,11 +9,12 @@ namespace AppServerStub
     public static class Program
     {
         /// <summary>
-        /// Opens the service at net.tcp://host:port/AppServer, the binding and path of ServiceWrapper.
+        /// Opens the service (AppServerService unless another is given) at net.tcp://host:port/AppServer,
+        /// the binding and path of ServiceWrapper.
         /// </summary>
-        public static ServiceHost Start(string host, string port)
+        public static ServiceHost Start(string host, string port, Type service = null)
         {
-            ServiceHost server = new ServiceHost(typeof(AppServerService));
+            ServiceHost server = new ServiceHost(service ?? typeof(AppServerService));
             server.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://" + host + ":" + port + "/AppServer");
             server.Open();
