@@ -30,11 +30,11 @@ namespace AppServerBridge
         private object g_data_in, g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// g_valueA and g_valueB keep the Set_Appserver arguments so InicializaServer can rebuild
+        /// g_host and g_port keep the Set_Appserver arguments so InicializaServer can rebuild
         /// the channel after a failure.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Shown to the user for timeouts and lost connections. It is prefixed by the exception
         /// type name, e.g. "System.TimeoutException" + Message.
@@ -49,7 +49,7 @@ namespace AppServerBridge
         /// carrying the server's error text.
         /// </summary>
         void InicializaServer() {
-            Set_Appserver(g_valueA, g_valueB );
+            Set_Appserver(g_host, g_port );
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1) {
                 throw new COMException(g_Txterror);
             }
@@ -60,11 +60,11 @@ namespace AppServerBridge
         /// Each call aborts the previous channel and replaces it. A new session needs a new
         /// ProgramLogin.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB ) {
+        public void Set_Appserver(string host, string port ) {
             if (com != null) ((System.ServiceModel.IClientChannel)(com)).Abort();
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = (new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB)).Channel;
+            g_host = host;
+            g_port = port;
+            com = (new KactusDiscovery.ServiceWrapper<IAppServerService>(host, port)).Channel;
         }        
 
         void OnChannelFaulted(object sender, EventArgs e)

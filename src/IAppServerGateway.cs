@@ -9,7 +9,7 @@ namespace AppServerBridge
         /// <summary>
         /// Must be called first. It creates the channel that all the other methods use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         // Metodos
         Int32 ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         /// <summary>
