@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using com = AppServerBridge.ServiceReference;
 using AppServerBridge.ServiceReference;
 using KactusDiscovery;
 
@@ -22,7 +21,7 @@ namespace AppServerBridge
         /// The WCF channel is null until Set_Appserver runs, so every call before it fails with a
         /// NullReferenceException that is reported as a COMException.
         /// </summary>
-        com.IAppServerService com;
+        IAppServerService com;
         /// <summary>
         /// g_data_in holds the last login payload, so a reconnect can log in again without the
         /// client.
@@ -61,10 +60,10 @@ namespace AppServerBridge
         /// ProgramLogin.
         /// </summary>
         public void Set_Appserver(string host, string port ) {
-            if (com != null) ((System.ServiceModel.IClientChannel)(com)).Abort();
+            if (com != null) ((IClientChannel)com).Abort();
             g_host = host;
             g_port = port;
-            com = (new KactusDiscovery.ServiceWrapper<IAppServerService>(host, port)).Channel;
+            com = new ServiceWrapper<IAppServerService>(host, port).Channel;
         }        
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -83,13 +82,13 @@ namespace AppServerBridge
             object vRetorno;
             try
             {
-                vRetorno = com.AS_ApplyUpdates((string)ProviderName, (object)Delta, (int)MaxErrors, out ErrorCount, ref OwnerData);
+                vRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull.Value so the COM side receives a DBNull
                 // variant.
                 if (vRetorno == null)
                     return DBNull.Value;
                 else
-                    return (object)vRetorno;
+                    return vRetorno;
             }
             catch (FaultException e)
             {
@@ -98,11 +97,11 @@ namespace AppServerBridge
             catch (CommunicationException )
             {
                 InicializaServer();
-                vRetorno = com.AS_ApplyUpdates((string)ProviderName, (object)Delta, (int)MaxErrors, out ErrorCount, ref OwnerData);
+                vRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (vRetorno == null)
                     return DBNull.Value;
                 else
-                    return (object)vRetorno;
+                    return vRetorno;
             }
             catch (TimeoutException te)
             {
@@ -137,7 +136,7 @@ namespace AppServerBridge
 
             try
             {
-                vRetorno = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref uParams, ref OwnerData);
+                vRetorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref uParams, ref OwnerData);
                 // Params is reset to "" after the call, so values returned by the server in
                 // uParams never reach the caller.
                 Params = "";
@@ -150,14 +149,14 @@ namespace AppServerBridge
             catch (CommunicationException )
             {
                 InicializaServer();
-                vRetorno = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref uParams, ref OwnerData);
+                vRetorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref uParams, ref OwnerData);
                 Params = "";
                 return vRetorno;
             }
             catch (TimeoutException )
             {
                 InicializaServer();
-                vRetorno = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref uParams, ref OwnerData);
+                vRetorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref uParams, ref OwnerData);
                 Params = "";
                 return vRetorno;
             }
@@ -186,7 +185,7 @@ namespace AppServerBridge
 
             try
             {
-                return (object)com.AS_DataRequest(ProviderName, uData);
+                return com.AS_DataRequest(ProviderName, uData);
             }
             catch (FaultException e)
             {
@@ -195,7 +194,7 @@ namespace AppServerBridge
             catch (CommunicationException )
             {
                 InicializaServer();
-                return (object)com.AS_DataRequest(ProviderName, uData);
+                return com.AS_DataRequest(ProviderName, uData);
             }
             catch (TimeoutException te)
             {
@@ -211,7 +210,7 @@ namespace AppServerBridge
         {
             try
             {
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -220,7 +219,7 @@ namespace AppServerBridge
             catch (CommunicationException )
             {
                 InicializaServer();
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException te)
             {
@@ -236,7 +235,7 @@ namespace AppServerBridge
         {
             try
             {
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -245,7 +244,7 @@ namespace AppServerBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException te)
             {
@@ -261,7 +260,7 @@ namespace AppServerBridge
         {
             try
             {
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -270,7 +269,7 @@ namespace AppServerBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException te)
             {
@@ -328,7 +327,7 @@ namespace AppServerBridge
                 // p_data_in must be an object[]. Otherwise the cast throws inside the try and is
                 // rethrown as a COMException.
                 int vRetorno = com.ProgramLogin((object[])p_data_in, out pDataOut, out p_txtError);
-                p_data_out = (object)pDataOut;
+                p_data_out = pDataOut;
                 return vRetorno;
             }
             catch (FaultException e)
@@ -337,13 +336,13 @@ namespace AppServerBridge
             }
             catch (CommunicationException e)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
             }
             catch (TimeoutException te)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = te.Message;
                 return 0;
             }
@@ -373,7 +372,7 @@ namespace AppServerBridge
             {
                 object[] pDataOut;
                 int vRetorno = com.Generic(lDatos, out pDataOut);
-                pDataOUT = (object)pDataOut;
+                pDataOUT = pDataOut;
                 return vRetorno;
             }
             catch (FaultException e)
@@ -449,7 +448,7 @@ namespace AppServerBridge
                 object[] aPDataOUT;
                 object[] uDataIN = (object[])pArrPrograma;
                 com.BuscarPathProgramaArreglo(uDataIN, pStParams, pStTipUsua, pStCodUsua, out aPDataOUT);
-                pDataOUT = (object)aPDataOUT;
+                pDataOUT = aPDataOUT;
             }
             catch (FaultException e)
             {
@@ -530,7 +529,7 @@ namespace AppServerBridge
             {
                 lDataIN = (object[])pDataIN;
                 pResultado = com.EjecutarSQL(lDataIN, out lDataOUT, out pStError);
-                pDataOUT = (object)lDataOUT;
+                pDataOUT = lDataOUT;
                 return pResultado;
             }
             catch (FaultException e)
@@ -542,7 +541,7 @@ namespace AppServerBridge
                 InicializaServer();
                 lDataIN = (object[])pDataIN;
                 pResultado = com.EjecutarSQL(lDataIN, out lDataOUT, out pStError);
-                pDataOUT = (object)lDataOUT;
+                pDataOUT = lDataOUT;
                 return pResultado;
             }
             catch (TimeoutException te)
@@ -566,7 +565,7 @@ namespace AppServerBridge
                 object[] pDataINTmp = (object[])pDataIn;
                 object[] pDataOUTTmp;
                 int pResultado = com.GenericMethod(pDataINTmp, out pDataOUTTmp, out pStError);
-                pDataOut = (object)pDataOUTTmp;
+                pDataOut = pDataOUTTmp;
                 return pResultado;
             }
             catch (FaultException e)
@@ -598,13 +597,13 @@ namespace AppServerBridge
         {
             if (com != null)
             {
-                if (((System.ServiceModel.IClientChannel)(com)).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                    ((System.ServiceModel.IClientChannel)(com)).Abort();
+                    ((IClientChannel)com).Abort();
                 }
         	    else
         	    {
-                    ((System.ServiceModel.ICommunicationObject)((System.ServiceModel.IClientChannel)(com))).Close();
+                    ((IClientChannel)com).Close();
         	    }
             }
         }
