@@ -472,8 +472,7 @@ namespace AppServerBridge
             try
             {
                 object[] uDataIN = (object[])pDataIN;
-                int piCodResultado = com.GenerarRMT(uDataIN);
-                return piCodResultado;
+                return com.GenerarRMT(uDataIN);
             }
             catch (FaultException e)
             {
@@ -562,9 +561,8 @@ namespace AppServerBridge
         {
             try
             {
-                object[] pDataINTmp = (object[])pDataIn;
                 object[] pDataOUTTmp;
-                int pResultado = com.GenericMethod(pDataINTmp, out pDataOUTTmp, out pStError);
+                int pResultado = com.GenericMethod((object[])pDataIn, out pDataOUTTmp, out pStError);
                 pDataOut = pDataOUTTmp;
                 return pResultado;
             }
